@@ -1,0 +1,9 @@
+namespace Quavilor.Cryptography
+{
+    interface ICryptoProvider
+    {
+        byte[] Encrypt(byte[] plainData, byte[] key, byte[] iv);
+
+        byte[] Decrypt(byte[] cipherData, byte[] key, byte[] iv);
+    }
+}

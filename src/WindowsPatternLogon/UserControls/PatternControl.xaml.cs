@@ -1,0 +1,9 @@
+namespace WindowsPatternLogon.UserControls
+{
+    public enum PatternInputStatus
+    {
+        Normal = 0,
+        Touch,
+        Error,
+    }
+}
