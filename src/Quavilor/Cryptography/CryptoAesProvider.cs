@@ -59,7 +59,7 @@ namespace Quavilor.Cryptography
                 try
                 {
                     string line = reader.ReadLine();
-                    dataResult = System.Text.Encoding.UTF8.GetBytes(line);
+                    dataResult = global::System.Text.Encoding.UTF8.GetBytes(line);
                 }
                 finally
                 {

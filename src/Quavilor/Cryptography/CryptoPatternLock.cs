@@ -15,7 +15,7 @@ namespace Quavilor.Cryptography
             string cipherText = string.Empty;
 
             byte[] key = this._keyAes;
-            byte[] bytesData = System.Text.Encoding.UTF8.GetBytes(patternNumber);
+            byte[] bytesData = global::System.Text.Encoding.UTF8.GetBytes(patternNumber);
             Array.Resize(ref bytesData, bytesData.Length + 1);
             CryptoAesProvider provider = new CryptoAesProvider();
             return Convert.ToBase64String(provider.Encrypt(bytesData, key, this._ivAes));
@@ -25,7 +25,7 @@ namespace Quavilor.Cryptography
         {
             string cipherText = string.Empty;
             byte[] key = CreateKey(patternNumber);
-            byte[] bytesData = System.Text.Encoding.UTF8.GetBytes(password);
+            byte[] bytesData = global::System.Text.Encoding.UTF8.GetBytes(password);
             
             Array.Resize(ref bytesData, bytesData.Length + 1);
             CryptoAesProvider provider = new CryptoAesProvider();
@@ -40,7 +40,7 @@ namespace Quavilor.Cryptography
             Byte[] cipherArray = Convert.FromBase64String(cipherText);
             CryptoAesProvider provider = new CryptoAesProvider();
             Byte[] passwordArray = provider.Decrypt(cipherArray, key, this._ivAes);
-            outText = System.Text.Encoding.UTF8.GetString(passwordArray);
+            outText = global::System.Text.Encoding.UTF8.GetString(passwordArray);
 
             if (outText.Length > 0)
             {

@@ -279,7 +279,7 @@ namespace WindowsPatternLogon.Views
 
                 // The checks run in order: no TPM, then no key for this user, then lockout. Only
                 // the first failure is reported.
-                if (TPMHelper.GetTPMVersion() == TPMVersion.None)
+                if (TPMHelper.GetTPMVersion() == TPM_VERSION.TPM_NONE)
                 {
                     this.ShowErrorMessage(WindowsPatternLogon.Resources.Strings.Resources.W10_PATTERNLOCK_MSG_TPM_TURNED_OFF, 6);
                     return;
