@@ -283,8 +283,8 @@ namespace WindowsPatternLogon.UserControls
                             // crosses.
                             double cornerSlopeToBottomLeft = lineGeometry.StartPoint.Y / lineGeometry.StartPoint.X;
                             double cornerSlopeToTopLeft = lineGeometry.StartPoint.Y / (lineGeometry.StartPoint.X - grid.ActualWidth);
-                            double cornerSlopeToBottomRight = (lineGeometry.StartPoint.Y - grid.Height) / (lineGeometry.StartPoint.X);
-                            double cornerSlopeToTopRight = (lineGeometry.StartPoint.Y - grid.Height) / (lineGeometry.StartPoint.X - grid.ActualWidth);
+                            double cornerSlopeToBottomRight = (lineGeometry.StartPoint.Y - grid.ActualHeight) / (lineGeometry.StartPoint.X);
+                            double cornerSlopeToTopRight = (lineGeometry.StartPoint.Y - grid.ActualHeight) / (lineGeometry.StartPoint.X - grid.ActualWidth);
 
                             // With doubles, a vertical line divides by zero and gives an infinite
                             // or NaN slope rather than an exception. Example: start (100,100) and
