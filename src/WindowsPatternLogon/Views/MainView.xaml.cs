@@ -124,6 +124,7 @@ namespace WindowsPatternLogon.Views
                     {
                         case LogonResult.Success:
                             PatternBoardControl.NotifyResult(UserControls.PatternInputStatus.Normal);
+                            PatternBoardControl_H.NotifyResult(UserControls.PatternInputStatus.Normal);
                             ETWLogger.Instance.LogMessage("PatternInputStatus - Normal", LoggingLevel.Information);
                             // Set before Close so that CancelPatternLogon, reached from
                             // Deactivated, does not send 0 a second time.
@@ -133,11 +134,12 @@ namespace WindowsPatternLogon.Views
 
                         case LogonResult.IncorrectPattern:
                             // The count is checked before it is incremented. Failures at counts
-                            // 0–3 are recorded, and the fifth failure (count 4) ends the screen
-                            // through the terminate timer.
+                            // 0–3 are recorded, and the fifth failure (count 4) disables pattern
+                            // logon and ends the screen through the terminate timer.
                             if (this.ViewModel.RetryCount >= 4)
                             {
                                 ETWLogger.Instance.LogMessage("PatternInputStatus - Error 5 times", LoggingLevel.Information);
+                                this.IsDisableRequired = true;
                                 this.ShowErrorMessage(WindowsPatternLogon.Resources.Strings.Resources.W10_PATTERNLOCK_MSG_INCORRECT_5TIMES_UK);
                                 break;
                             }
@@ -152,6 +154,7 @@ namespace WindowsPatternLogon.Views
                             this.ViewModel.RetryCount++;
 
                             this.PatternBoardControl.NotifyResult(UserControls.PatternInputStatus.Error);
+                            this.PatternBoardControl_H.NotifyResult(UserControls.PatternInputStatus.Error);
                             ETWLogger.Instance.LogMessage("PatternInputStatus - Error", LoggingLevel.Information);
                             break;
 
@@ -371,6 +374,7 @@ namespace WindowsPatternLogon.Views
                 if (this.ViewModel.RetryCount >= 4)
                 {
                     ETWLogger.Instance.LogMessage("PatternInputStatus - Error 5 times", LoggingLevel.Information);
+                    this.IsDisableRequired = true;
                     this.ShowErrorMessage(WindowsPatternLogon.Resources.Strings.Resources.W10_PATTERNLOCK_MSG_INCORRECT_5TIMES_UK);
                     return;
                 }
@@ -384,6 +388,7 @@ namespace WindowsPatternLogon.Views
                 this.ViewModel.RetryCount++;
 
                 this.PatternBoardControl.NotifyResult(UserControls.PatternInputStatus.Error);
+                this.PatternBoardControl_H.NotifyResult(UserControls.PatternInputStatus.Error);
                 ETWLogger.Instance.LogMessage("PatternInputStatus - Error", LoggingLevel.Information);
             }
         }
