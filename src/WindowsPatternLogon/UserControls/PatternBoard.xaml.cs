@@ -516,10 +516,8 @@ namespace WindowsPatternLogon.UserControls
             // stops the timer and resets.
             IsDrawn = false;
 
-            if (_timer == null)
-            {
-                _timer = new DispatcherTimer();
-            }
+            // A new timer each time, so that it carries only this error's Tick handler.
+            _timer = new DispatcherTimer();
 
             // After two seconds the red path, the dot colours and the pattern are cleared.
             _timer.Interval = System.TimeSpan.FromSeconds(2);

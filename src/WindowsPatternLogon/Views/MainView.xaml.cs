@@ -311,6 +311,14 @@ namespace WindowsPatternLogon.Views
         {
             ETWLogger.Instance.LogMessage("In", LoggingLevel.Verbose);
 
+            // A close requested while Alt is held, and not by this window itself (IsClosing), is
+            // refused, which blocks Alt+F4. The window then keeps its hook, timer and handlers.
+            if (Keyboard.Modifiers == ModifierKeys.Alt && !this.IsClosing)
+            {
+                e.Cancel = true;
+                return;
+            }
+
             var source = PresentationSource.FromVisual(this) as HwndSource;
 
             if (source != null)
@@ -320,12 +328,6 @@ namespace WindowsPatternLogon.Views
 
             // Stops a pending terminate tick from calling CancelPatternLogon on a closed window.
             EndTimer(TimerType.Terminate);
-
-            // A close requested while Alt is held is refused, which blocks Alt+F4.
-            if (Keyboard.Modifiers == ModifierKeys.Alt)
-            {
-                e.Cancel = true;
-            }
 
             this.Deactivated -= MainView_Deactivated;
             this.Loaded -= MainView_Loaded;
