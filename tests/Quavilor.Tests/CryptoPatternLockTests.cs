@@ -35,6 +35,16 @@ namespace Quavilor.Tests
         }
 
         [Fact]
+        public void OneInstanceKeepsEachKeyAfterAnEarlierPattern()
+        {
+            var patternLock = new CryptoPatternLock();
+            patternLock.EncryptPassword("pw", "123456789");
+
+            Assert.Equal(new CryptoPatternLock().EncryptPassword("pw", "14"), patternLock.EncryptPassword("pw", "14"));
+            Assert.Equal(new CryptoPatternLock().EncryptPattern("14753"), patternLock.EncryptPattern("14753"));
+        }
+
+        [Fact]
         public void EncryptPatternIsThePatternUnderTheAllZeroKey()
         {
             byte[] expected;

@@ -41,8 +41,12 @@ namespace Quavilor.Tests
             Environment.SetEnvironmentVariable("ADVAPI32_ACCOUNTS", accounts);
             try
             {
+                int openHandles = Directory.GetFileSystemEntries("/proc/self/fd").Length;
+
                 Assert.True(UserAccount.VerifyPassword("Right pass"));
                 Assert.False(UserAccount.VerifyPassword("Wrong pass"));
+                // The token of the successful logon is closed again.
+                Assert.Equal(openHandles, Directory.GetFileSystemEntries("/proc/self/fd").Length);
             }
             finally
             {

@@ -58,7 +58,7 @@ namespace Quavilor.Cryptography
             {
                 try
                 {
-                    string line = reader.ReadLine();
+                    string line = reader.ReadToEnd();
                     dataResult = global::System.Text.Encoding.UTF8.GetBytes(line);
                 }
                 finally

@@ -69,9 +69,11 @@ namespace Quavilor.Cryptography
                 result[nCount++] = Convert.ToByte(Convert.ToInt32(t1.ToString()) * KeySize + Convert.ToInt32(t2.ToString()));
             }
 
-            result.CopyTo(this._keyAes, 0);
+            // A new key each time, so that _keyAes, the pattern key, keeps its value.
+            Byte[] keyAes = new Byte[KeySize];
+            result.CopyTo(keyAes, 0);
 
-            return this._keyAes;
+            return keyAes;
         }
     }
 }

@@ -48,9 +48,10 @@ namespace Quavilor.Helper
                         //Get the value of the property
                         if (NCryptNative.NCryptGetProperty(hProvider, BCRYPT_PCP_PLATFORM_TYPE_PROPERTY, resultBuffer, cbOutput, out cbOutput, CngPropertyOptions.None) == 0 && cbOutput > 0)
                         {
-                            // Any readable platform-type value counts as TPM 2.0. A missing
-                            // provider, missing property or exception leaves TPM_NONE.
-                            tpmVersion = TPM_VERSION.TPM_20;
+                            // The value is a UTF-16 string such as "TPM-Version:2.0 -Level:0-...".
+                            // "TPM-Version:1.2" counts as TPM 1.2, any other readable value as TPM
+                            // 2.0. A missing provider, missing property or exception leaves TPM_NONE.
+                            tpmVersion = Encoding.Unicode.GetString(resultBuffer, 0, cbOutput).Contains("TPM-Version:1.2") ? TPM_VERSION.TPM_12 : TPM_VERSION.TPM_20;
                         }
                     }
 
@@ -77,8 +78,8 @@ namespace Quavilor.Helper
                 ret = NCryptNative.NCryptOpenStorageProvider(out hProvider, MS_PLATFORM_CRYPTO_PROVIDER, 0);
                 if (ret == S_OK && hProvider != null && !hProvider.IsInvalid)
                 {
-                    //Create a new persisted key. 
-                    ret = NCryptNative.NCryptCreatePersistedKey(hProvider, out hKey, "RSA", keyName, 0, CngKeyCreationOptions.OverwriteExistingKey);
+                    //Create a new persisted key, as a machine key like the one every reader opens. 
+                    ret = NCryptNative.NCryptCreatePersistedKey(hProvider, out hKey, "RSA", keyName, 0, CngKeyCreationOptions.OverwriteExistingKey | CngKeyCreationOptions.MachineKey);
                     if (ret == S_OK && hKey != null && !hKey.IsInvalid)
                     {
                         // Byte count of the UTF-16 PIN plus its null terminator, e.g. pattern
@@ -201,9 +202,10 @@ namespace Quavilor.Helper
                 {
                     int nRet = NCryptNative.NCryptOpenKey(hProvider, out hKey, keyName, 0, CngKeyOpenOptions.MachineKey | CngKeyOpenOptions.Silent);
                     byte[] pbInput = Encoding.UTF8.GetBytes(data);
-                    // The length counts one byte beyond the UTF-8 data, and Decrypt drops the last
-                    // decrypted byte to match.
-                    int pbInputSize = pbInput.Length + 1;
+                    // The input carries one zero byte beyond the UTF-8 data, and Decrypt drops the
+                    // last decrypted byte to match.
+                    Array.Resize(ref pbInput, pbInput.Length + 1);
+                    int pbInputSize = pbInput.Length;
 
                     if (nRet == S_OK && hKey != null && !hKey.IsInvalid)
                     {
@@ -306,6 +308,9 @@ namespace Quavilor.Helper
                 {
                     ETWLogger.Instance.WriteException(ex, "Decrypt");
 
+                    // Releases the handles that the exception kept from being disposed above.
+                    hKey?.Dispose();
+                    hProvider?.Dispose();
                     result = string.Empty;
                 }
             }
@@ -315,9 +320,9 @@ namespace Quavilor.Helper
 
         /// <summary>
         /// Returns the NCrypt status of the export, or -1 after an exception. The blob must fit in
-        /// the 1024-byte buffer.
+        /// the 1024-byte buffer; it is handed out in Base64 as keyBlob, or "" on any failure.
         /// </summary>
-        public static int ExportKey(string keyName, string password)
+        public static int ExportKey(string keyName, string password, out string keyBlob)
         {
             string retStr = string.Empty;
             int ret = 0;
@@ -341,11 +346,17 @@ namespace Quavilor.Helper
                     if (ret == S_OK && hKey != null && !hKey.IsInvalid)
                     {
                         cbOutput = (password.Length + 1) * 2;
+                        // The migration password authorises the export of the private key.
+                        ret = NCryptNative.NCryptSetProperty(hKey, NCRYPT_PCP_MIGRATIONPASSWORD_PROPERTY, password, cbOutput, 0);
 
                         if (ret == S_OK)
                         {
                             // export key
                             ret = NCryptNative.NCryptExportKey(hKey, IntPtr.Zero, BCRYPT_RSAPRIVATE_BLOB, IntPtr.Zero, pbOutput, pbOutput.Length, out cbOutput, 0);
+                            if (ret == S_OK)
+                            {
+                                retStr = Convert.ToBase64String(pbOutput, 0, cbOutput);
+                            }
                         }
 
                         hKey.Dispose();
@@ -360,6 +371,7 @@ namespace Quavilor.Helper
                 ret = -1;
             }
 
+            keyBlob = retStr;
             return ret;
         }
     }

@@ -51,6 +51,9 @@ namespace Quavilor.User
         [DllImport("advapi32.dll", SetLastError = true)]
         public static extern bool LogonUser(string lpszUsername, string lpszDomain, string lpszPassword, int dwLogonType, int dwLogonProvider, ref IntPtr phToken);
 
+        [DllImport("kernel32.dll", SetLastError = true)]
+        public static extern bool CloseHandle(IntPtr hObject);
+
         public static bool VerifyPassword(string password)
         {
             bool isPasswordCorrect = false;
@@ -61,8 +64,12 @@ namespace Quavilor.User
             IntPtr handle = new IntPtr(0);
             handle = IntPtr.Zero;
             // Returns false for a wrong password or an unknown user name; the token handle is
-            // written to handle.
+            // written to handle and is only needed for this check, so it is closed again.
             isPasswordCorrect = LogonUser(UserName, "", password, LOGON32_LOGON_INTERACTIVE, LOGON32_PROVIDER_DEFAULT, ref handle);
+            if (isPasswordCorrect)
+            {
+                CloseHandle(handle);
+            }
 
             ETWLogger.Instance.LogMessage("Verify Password : " + isPasswordCorrect.ToString(), Windows.Foundation.Diagnostics.LoggingLevel.Information, "VerifyPassword");
 
