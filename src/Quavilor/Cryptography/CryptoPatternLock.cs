@@ -12,8 +12,6 @@ namespace Quavilor.Cryptography
 
         public string EncryptPattern(string patternNumber)
         {
-            string cipherText = string.Empty;
-
             byte[] key = this._keyAes;
             byte[] bytesData = global::System.Text.Encoding.UTF8.GetBytes(patternNumber);
             Array.Resize(ref bytesData, bytesData.Length + 1);
@@ -23,7 +21,6 @@ namespace Quavilor.Cryptography
 
         public string EncryptPassword(string password, string patternNumber)
         {
-            string cipherText = string.Empty;
             byte[] key = CreateKey(patternNumber);
             byte[] bytesData = global::System.Text.Encoding.UTF8.GetBytes(password);
             

@@ -140,7 +140,7 @@ namespace Quavilor.Diagnosis
             while (inner != null)
             {
                 channel.LogMessage(inner.ToString());
-                inner = (inner.InnerException != null) ? inner.InnerException : null;
+                inner = inner.InnerException;
             }
         }
 

@@ -31,7 +31,6 @@ namespace Quavilor.Helper
             TPM_VERSION tpmVersion = TPM_VERSION.TPM_NONE;
             SafeNCryptProviderHandle hProvider = null;
             int cbOutput = 0;
-            string hwVersion = string.Empty;
             try
             {
                 //Open a storage provider. This returns a provider handle. 
@@ -116,11 +115,11 @@ namespace Quavilor.Helper
 
             try
             {
-                var logicalDisk = new ManagementClass("Root\\CIMV2\\Security\\MicrosoftTpm:Win32_Tpm");
-                var logicalDiskEnumerator = logicalDisk.GetInstances().GetEnumerator();
-                logicalDiskEnumerator.MoveNext();
+                var tpmClass = new ManagementClass("Root\\CIMV2\\Security\\MicrosoftTpm:Win32_Tpm");
+                var tpmEnumerator = tpmClass.GetInstances().GetEnumerator();
+                tpmEnumerator.MoveNext();
 
-                var first = logicalDiskEnumerator.Current as ManagementObject;
+                var first = tpmEnumerator.Current as ManagementObject;
                 var outParams = new object[1];
                 first.InvokeMethod("IsReady", outParams);
 
@@ -140,11 +139,11 @@ namespace Quavilor.Helper
         {
             try
             {
-                var logicalDisk = new ManagementClass("Root\\CIMV2\\Security\\MicrosoftTpm:Win32_Tpm");
-                var logicalDiskEnumerator = logicalDisk.GetInstances().GetEnumerator();
-                logicalDiskEnumerator.MoveNext();
+                var tpmClass = new ManagementClass("Root\\CIMV2\\Security\\MicrosoftTpm:Win32_Tpm");
+                var tpmEnumerator = tpmClass.GetInstances().GetEnumerator();
+                tpmEnumerator.MoveNext();
 
-                var first = logicalDiskEnumerator.Current as ManagementObject;
+                var first = tpmEnumerator.Current as ManagementObject;
                 // Acts only on the first Win32_Tpm instance. A failed reset is only logged, so
                 // callers cannot tell whether it worked.
                 first.InvokeMethod("ResetAuthLockOut", null);
@@ -195,7 +194,6 @@ namespace Quavilor.Helper
 
             int pcbResult = 0;
 
-            string message = string.Empty;
             try
             {
                 if (NCryptNative.NCryptOpenStorageProvider(out hProvider, MS_PLATFORM_CRYPTO_PROVIDER, 0) == S_OK && hProvider != null && !hProvider.IsInvalid)
@@ -332,7 +330,6 @@ namespace Quavilor.Helper
             byte[] pbOutput = new byte[1024];
             Array.Clear(pbOutput, 0, pbOutput.Length);
             int cbOutput = 0;
-            string message = string.Empty;
 
             try
             {

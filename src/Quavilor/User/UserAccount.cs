@@ -38,8 +38,6 @@ namespace Quavilor.User
 
         private static string GetCurrentUserSid()
         {
-            string userSid = string.Empty;
-
             return SystemRegistry.GetLocalMachineString(CurrentUserSidSubKey, "SelectedUserSID");
         }
 
@@ -61,8 +59,7 @@ namespace Quavilor.User
             // Environment".
             string UserName = SystemRegistry.GetUserString(CurrentUserSid + string.Format(@"\{0}", UserInfoSubKey), "USERNAME");
 
-            IntPtr handle = new IntPtr(0);
-            handle = IntPtr.Zero;
+            IntPtr handle = IntPtr.Zero;
             // Returns false for a wrong password or an unknown user name; the token handle is
             // written to handle and is only needed for this check, so it is closed again.
             isPasswordCorrect = LogonUser(UserName, "", password, LOGON32_LOGON_INTERACTIVE, LOGON32_PROVIDER_DEFAULT, ref handle);
