@@ -162,19 +162,19 @@ namespace WindowsPatternLogon.UserControls
                 IsProgress = true;
 
                 // Child 0 must be the PatternBoardCircle. The centre image is child 1.
-                var parentGrid = grid.Children[0] as PatternBoardCircle;
-                var grid2 = grid.Parent as Grid;
+                var patternBoardCircle = grid.Children[0] as PatternBoardCircle;
+                var boardGrid = grid.Parent as Grid;
 
-                if (parentGrid != null && grid2 != null)
+                if (patternBoardCircle != null && boardGrid != null)
                 {
-                    var point = GetCircleCenterPoint(parentGrid.CircleIndex, grid2);
+                    var point = GetCircleCenterPoint(patternBoardCircle.CircleIndex, boardGrid);
 
                     // 보드 터치가 처음 시작된 경우에는 생성된 직선이 없기 때문에 Path 생성
                     if (IsStartLine)
                     {
                         // Clear removes every Path and resets the dot colours, so it must run
                         // before the new path is inserted.
-                        Clear(grid2);
+                        Clear(boardGrid);
 
                         Path path = new Path();
 
@@ -186,7 +186,7 @@ namespace WindowsPatternLogon.UserControls
                         }
                         else
                         {
-                            path.Stroke = new SolidColorBrush(Color.FromArgb(255, (byte)255, (byte)255, (byte)255));
+                            path.Stroke = new SolidColorBrush(Color.FromArgb(255, 255, 255, 255));
                             path.StrokeThickness = 3;
                             path.Opacity = 0.5;
                         }
@@ -204,18 +204,18 @@ namespace WindowsPatternLogon.UserControls
                         // Spanning every row and column puts the path in whole-board coordinates.
                         // These are the same coordinates used by GetCircleCenterPoint and the
                         // pointer positions passed to MoveLine.
-                        path.SetValue(Grid.RowSpanProperty, grid2.RowDefinitions.Count);
-                        path.SetValue(Grid.ColumnSpanProperty, grid2.ColumnDefinitions.Count);
+                        path.SetValue(Grid.RowSpanProperty, boardGrid.RowDefinitions.Count);
+                        path.SetValue(Grid.ColumnSpanProperty, boardGrid.ColumnDefinitions.Count);
 
                         // The path must sit at index 0. ShowError reads Children[0] as this path,
                         // and inserting it first keeps it beneath the dot cells.
-                        grid2.Children.Insert(0, path);
+                        boardGrid.Children.Insert(0, path);
                         IsStartLine = false;
 
                         Select(grid);
                     }
                     // 선택되지 않은 원을 선택하는 경우에만 직선을 생성하고 원을 선택함
-                    else if (Pattern.Contains(parentGrid.CircleIndex) == false)
+                    else if (Pattern.Contains(patternBoardCircle.CircleIndex) == false)
                     {
                         LineGeometry lineGeometry = new LineGeometry();
 
@@ -223,7 +223,7 @@ namespace WindowsPatternLogon.UserControls
                         lineGeometry.EndPoint = point;
 
                         Path path = null;
-                        foreach (var child in grid2.Children)
+                        foreach (var child in boardGrid.Children)
                         {
                             if (child.GetType() == typeof(Path))
                             {
@@ -240,7 +240,7 @@ namespace WindowsPatternLogon.UserControls
                             // to follow the pointer.
                             if (geometry != null)
                             {
-                                (geometry as LineGeometry).EndPoint = GetCircleCenterPoint(parentGrid.CircleIndex, grid2);
+                                (geometry as LineGeometry).EndPoint = GetCircleCenterPoint(patternBoardCircle.CircleIndex, boardGrid);
                             }
                             (path.Data as GeometryGroup).Children.Add(lineGeometry);
                         }
@@ -486,11 +486,11 @@ namespace WindowsPatternLogon.UserControls
             var pathChild = grid.Children[0];
             if (pathChild != null)
             {
-                (pathChild as Path).Stroke = new SolidColorBrush(Color.FromArgb(255, (byte)239, (byte)87, (byte)46));
+                (pathChild as Path).Stroke = new SolidColorBrush(Color.FromArgb(255, 239, 87, 46));
 
                 // A thinner red copy of every segment is inserted at index 1, above the first path
                 // and below the dot cells. Clear removes both, since it removes every Path.
-                Path path = new Path() { Stroke = new SolidColorBrush(Color.FromArgb(255, (byte)234, (byte)71, (byte)27)), StrokeThickness = 2, Opacity = 0.8 };
+                Path path = new Path() { Stroke = new SolidColorBrush(Color.FromArgb(255, 234, 71, 27)), StrokeThickness = 2, Opacity = 0.8 };
                 GeometryGroup lineGroup = new GeometryGroup();
 
                 foreach (var child in ((pathChild as Path).Data as GeometryGroup).Children)
@@ -548,18 +548,18 @@ namespace WindowsPatternLogon.UserControls
 
         public void Clear(Grid grid)
         {
-            List<Path> nPaths = new List<Path>();
+            List<Path> paths = new List<Path>();
 
             foreach (var child in grid.Children)
             {
                 // 원 색상 초기화 
                 if (child.GetType() == typeof(Grid))
                 {
-                    Grid child1 = child as Grid;
+                    Grid circleGrid = child as Grid;
 
-                    if (child1 != null)
+                    if (circleGrid != null)
                     {
-                        PatternBoardCircle patternBoardCircle = child1.Children[0] as PatternBoardCircle;
+                        PatternBoardCircle patternBoardCircle = circleGrid.Children[0] as PatternBoardCircle;
                         if (patternBoardCircle != null)
                         {
                             patternBoardCircle.InputStatus = PatternInputStatus.Normal;
@@ -569,20 +569,20 @@ namespace WindowsPatternLogon.UserControls
                 // 직선(Path) 제거
                 else
                 {
-                    var child2 = child as Path;
+                    var linePath = child as Path;
 
-                    if (child2 != null)
+                    if (linePath != null)
                     {
-                        nPaths.Add(child2);
+                        paths.Add(linePath);
                     }
                 }
             }
 
-            if (nPaths.Any() == true)
+            if (paths.Any() == true)
             {
                 // Paths are removed after the loop so Children is not changed while it is
                 // enumerated.
-                foreach (Path path in nPaths)
+                foreach (Path path in paths)
                 {
                     grid.Children.Remove(path);
                 }

@@ -472,7 +472,6 @@ namespace WindowsPatternLogon.ViewModels
             ETWLogger.Instance.LogMessage("In", LoggingLevel.Verbose, "ModifyLayouts");
 
             double height = SystemParameters.PrimaryScreenHeight;
-            double width = SystemParameters.PrimaryScreenWidth;
 
             // landscape and 8", then enable horizontal layout
             if (!IsPortraitScreen && height <= 800)
@@ -636,8 +635,7 @@ namespace WindowsPatternLogon.ViewModels
                 else
                     userName = UserEmail;
 
-                // interactive logon (2) with the default logon provider (0)
-                isEnable = LogonUser(userName, "", passwd, 2, 0, ref token);
+                isEnable = LogonUser(userName, "", passwd, (int)LogonType.Interactive, (int)LogonProvider.Default, ref token);
                 CloseHandle(token);
             }
             return isEnable;
